@@ -1,0 +1,20 @@
+namespace Engine.PhysicsSystem
+{
+	public sealed class UniversalJoint : Joint
+	{
+		public UniversalJoint( Body body1, Body body2 )
+			: base( Type.Universal, body1, body2, 2 )
+		{
+		}
+
+		public RotationAxis Axis1
+		{
+			get { return GetAxisByIndex( 0 ); }
+		}
+
+		public RotationAxis Axis2
+		{
+			get { return GetAxisByIndex( 1 ); }
+		}
+	}
+}
