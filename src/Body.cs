@@ -1,4 +1,3 @@
-using System;
 using Engine.MathEx;
 using Engine.Utils;
 

@@ -1,4 +1,3 @@
-using System;
 using Engine.Utils;
 
 namespace Engine.PhysicsSystem

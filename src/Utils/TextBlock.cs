@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -124,6 +123,7 @@ namespace Engine.Utils
 				string line = lines[ n ].Trim();
 				if ( line == "" )
 					continue;
+				int index = line.IndexOf( '=' );
 
 				if ( childName != null )
 				{
@@ -144,11 +144,8 @@ namespace Engine.Utils
 					}
 					blocks.Pop();
 				}
-				else if ( line.IndexOf( '=' ) != -1 )
-				{
-					int index = line.IndexOf( '=' );
+				else if ( index != -1 )
 					blocks.Peek().SetAttribute( line.Substring( 0, index ).Trim(), line.Substring( index + 1 ).Trim() );
-				}
 				else if ( line == "{" )
 				{
 					error = string.Format( "Line {0}: \"{{\" without a name.", n + 1 );
