@@ -74,6 +74,12 @@ namespace Engine.PhysicsSystem
 			disposed = true;
 		}
 
+		//the attribute that a file keeps an axis direction in: axis1, axis2
+		static string GetAxisAttributeName( int index )
+		{
+			return "axis" + ( index + 1 ).ToString();
+		}
+
 		internal bool Load( TextBlock block, string sourceFile )
 		{
 			if ( !block.IsAttributeExist( "name" ) )
@@ -91,7 +97,7 @@ namespace Engine.PhysicsSystem
 			block.SetAttribute( "name", Name );
 			block.SetAttribute( "anchor", Anchor.ToString() );
 			for ( int n = 0; n < axes.Length; n++ )
-				block.SetAttribute( "axis" + ( n + 1 ).ToString(), axes[ n ].Direction.ToString() );
+				block.SetAttribute( GetAxisAttributeName( n ), axes[ n ].Direction.ToString() );
 		}
 
 		internal void CopyDataFrom( Joint source )
@@ -112,7 +118,7 @@ namespace Engine.PhysicsSystem
 			for ( int n = 0; n < axes.Length; n++ )
 			{
 				if ( axes[ n ].Direction != declarationJoint.axes[ n ].Direction )
-					block.SetAttribute( "axis" + ( n + 1 ).ToString(), axes[ n ].Direction.ToString() );
+					block.SetAttribute( GetAxisAttributeName( n ), axes[ n ].Direction.ToString() );
 			}
 		}
 
@@ -122,7 +128,7 @@ namespace Engine.PhysicsSystem
 				Anchor = Vec3.Parse( block.GetAttribute( "anchor" ) );
 			for ( int n = 0; n < axes.Length; n++ )
 			{
-				string name = "axis" + ( n + 1 ).ToString();
+				string name = GetAxisAttributeName( n );
 				if ( block.IsAttributeExist( name ) )
 					axes[ n ].Direction = Vec3.Parse( block.GetAttribute( name ) );
 			}
