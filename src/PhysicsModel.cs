@@ -28,15 +28,15 @@ namespace Engine.PhysicsSystem
 		internal PhysicsModel modelDeclaration = null;
 
 		//collections
-		static Body[] bodies = new Body[ 0 ];
-		static Joint[] joints = new Joint[ 0 ];
-		static Motor[] motors = new Motor[ 0 ];
-		Body[] __bodies = bodies;
-		Joint[] __joints = joints;
-		Motor[] __motors = motors;
+		static Body[] emptyBodies = new Body[ 0 ];
+		static Joint[] emptyJoints = new Joint[ 0 ];
+		static Motor[] emptyMotors = new Motor[ 0 ];
+		Body[] bodies = emptyBodies;
+		Joint[] joints = emptyJoints;
+		Motor[] motors = emptyMotors;
 
 		//internal user data, that runtime PhysicsModel objects inherit.
-		object __internalUserData = null;
+		object internalUserData = null;
 
 		/////////////////////////////////////////
 
@@ -56,24 +56,24 @@ namespace Engine.PhysicsSystem
 		{
 			// A null array means Dispose has already run, so a second Clear or Dispose does
 			// nothing.
-			if ( __bodies == null )
+			if ( bodies == null )
 				return;
 
 			// Motors go first, then joints, then bodies: each kind is released before the parts it
 			// references.
-			foreach ( Motor motor in __motors )
+			foreach ( Motor motor in motors )
 				motor.Dispose();
 			// Resets to the shared static empty arrays. Add and Remove always allocate a new array
 			// and never write into the current one, so one empty instance can serve every model.
-			__motors = motors;
+			motors = emptyMotors;
 
-			foreach ( Joint joint in __joints )
+			foreach ( Joint joint in joints )
 				joint.Dispose();
-			__joints = joints;
+			joints = emptyJoints;
 
-			foreach ( Body body in __bodies )
+			foreach ( Body body in bodies )
 				body.Dispose();
-			__bodies = bodies;
+			bodies = emptyBodies;
 		}
 
 		/// <summary>
@@ -84,9 +84,9 @@ namespace Engine.PhysicsSystem
 			Clear();
 
 			// Null arrays mark the model as disposed. Most other members would throw after this.
-			__motors = null;
-			__joints = null;
-			__bodies = null;
+			motors = null;
+			joints = null;
+			bodies = null;
 
 			GC.SuppressFinalize( this );
 		}
@@ -104,26 +104,26 @@ namespace Engine.PhysicsSystem
 		{
 			// Grows by one on every add, so each add copies the whole array and costs time
 			// proportional to its length.
-			Body[] newBodies = new Body[ __bodies.Length + 1 ];
-			for ( int n = 0; n < __bodies.Length; n++ )
-				newBodies[ n ] = __bodies[ n ];
-			newBodies[ __bodies.Length ] = body;
-			__bodies = newBodies;
+			Body[] newBodies = new Body[ bodies.Length + 1 ];
+			for ( int n = 0; n < bodies.Length; n++ )
+				newBodies[ n ] = bodies[ n ];
+			newBodies[ bodies.Length ] = body;
+			bodies = newBodies;
 		}
 
 		void RemoveBody( Body body )
 		{
 			// Removing an object that is not in the array does nothing. Every entry equal to the
 			// argument is removed.
-			if ( Array.IndexOf<Body>( __bodies, body ) == -1 )
+			if ( Array.IndexOf<Body>( bodies, body ) == -1 )
 				return;
 
 			// Sized for exactly one removal. The IndexOf check above guarantees at least one
 			// match.
-			Body[] newBodies = new Body[ __bodies.Length - 1 ];
+			Body[] newBodies = new Body[ bodies.Length - 1 ];
 
 			int n = 0;
-			foreach ( Body body2 in __bodies )
+			foreach ( Body body2 in bodies )
 			{
 				if ( body2 != body )
 				{
@@ -132,27 +132,27 @@ namespace Engine.PhysicsSystem
 				}
 			}
 
-			__bodies = newBodies;
+			bodies = newBodies;
 		}
 
 		void AddJoint( Joint joint )
 		{
-			Joint[] newJoints = new Joint[ __joints.Length + 1 ];
-			for ( int n = 0; n < __joints.Length; n++ )
-				newJoints[ n ] = __joints[ n ];
-			newJoints[ __joints.Length ] = joint;
-			__joints = newJoints;
+			Joint[] newJoints = new Joint[ joints.Length + 1 ];
+			for ( int n = 0; n < joints.Length; n++ )
+				newJoints[ n ] = joints[ n ];
+			newJoints[ joints.Length ] = joint;
+			joints = newJoints;
 		}
 
 		void RemoveJoint( Joint joint )
 		{
-			if ( Array.IndexOf<Joint>( __joints, joint ) == -1 )
+			if ( Array.IndexOf<Joint>( joints, joint ) == -1 )
 				return;
 
-			Joint[] newJoints = new Joint[ __joints.Length - 1 ];
+			Joint[] newJoints = new Joint[ joints.Length - 1 ];
 
 			int n = 0;
-			foreach ( Joint joint2 in __joints )
+			foreach ( Joint joint2 in joints )
 			{
 				if ( joint2 != joint )
 				{
@@ -161,27 +161,27 @@ namespace Engine.PhysicsSystem
 				}
 			}
 
-			__joints = newJoints;
+			joints = newJoints;
 		}
 
 		void AddMotor( Motor motor )
 		{
-			Motor[] newMotors = new Motor[ __motors.Length + 1 ];
-			for ( int n = 0; n < __motors.Length; n++ )
-				newMotors[ n ] = __motors[ n ];
-			newMotors[ __motors.Length ] = motor;
-			__motors = newMotors;
+			Motor[] newMotors = new Motor[ motors.Length + 1 ];
+			for ( int n = 0; n < motors.Length; n++ )
+				newMotors[ n ] = motors[ n ];
+			newMotors[ motors.Length ] = motor;
+			motors = newMotors;
 		}
 
 		void RemoveMotor( Motor motor )
 		{
-			if ( Array.IndexOf<Motor>( __motors, motor ) == -1 )
+			if ( Array.IndexOf<Motor>( motors, motor ) == -1 )
 				return;
 
-			Motor[] newMotors = new Motor[ __motors.Length - 1 ];
+			Motor[] newMotors = new Motor[ motors.Length - 1 ];
 
 			int n = 0;
-			foreach ( Motor motor2 in __motors )
+			foreach ( Motor motor2 in motors )
 			{
 				if ( motor2 != motor )
 				{
@@ -190,7 +190,7 @@ namespace Engine.PhysicsSystem
 				}
 			}
 
-			__motors = newMotors;
+			motors = newMotors;
 		}
 
 		/// <summary>
@@ -214,7 +214,7 @@ namespace Engine.PhysicsSystem
 			body.Name = name;
 			// New parts take the current shared user data so they match the parts already in the
 			// model.
-			body._InternalUserData = __internalUserData;
+			body._InternalUserData = internalUserData;
 
 			AddBody( body );
 			return body;
@@ -268,7 +268,7 @@ namespace Engine.PhysicsSystem
 				i++;
 			}
 			joint.Name = name;
-			joint._InternalUserData = __internalUserData;
+			joint._InternalUserData = internalUserData;
 
 			AddJoint( joint );
 		}
@@ -330,7 +330,7 @@ namespace Engine.PhysicsSystem
 				i++;
 			}
 			motor.Name = name;
-			motor._InternalUserData = __internalUserData;
+			motor._InternalUserData = internalUserData;
 
 			AddMotor( motor );
 		}
@@ -388,7 +388,7 @@ namespace Engine.PhysicsSystem
 		[Browsable( false )]
 		public Body[] Bodies
 		{
-			get { return __bodies; }
+			get { return bodies; }
 		}
 		[EditorBrowsable( EditorBrowsableState.Never )]
 		[Editor( "Engine.PhysicsSystem.Editor.BodiesCollectionEditor, PhysicsSystem.Editor",
@@ -400,13 +400,13 @@ namespace Engine.PhysicsSystem
 		{
 			// Hands the editor a copy. Editing this list does not change the model;
 			// _SetBodiesForEditor must be used to store changes.
-			get { return new List<Body>( __bodies ); }
+			get { return new List<Body>( bodies ); }
 		}
 		[EditorBrowsable( EditorBrowsableState.Never )]
 		public void _SetBodiesForEditor( Body[] value )
 		{
 			// Stores the array as given. Nothing is renamed, given user data, or disposed here.
-			__bodies = value;
+			bodies = value;
 		}
 
 		/// <summary>
@@ -415,7 +415,7 @@ namespace Engine.PhysicsSystem
 		[Browsable( false )]
 		public Joint[] Joints
 		{
-			get { return __joints; }
+			get { return joints; }
 		}
 		[EditorBrowsable( EditorBrowsableState.Never )]
 		[Editor( "Engine.PhysicsSystem.Editor.JointsCollectionEditor, PhysicsSystem.Editor",
@@ -425,12 +425,12 @@ namespace Engine.PhysicsSystem
 		[TypeConverter( typeof( CollectionTypeConverter ) )]
 		public List<Joint> _JointsAsListForEditor
 		{
-			get { return new List<Joint>( __joints ); }
+			get { return new List<Joint>( joints ); }
 		}
 		[EditorBrowsable( EditorBrowsableState.Never )]
 		public void _SetJointsForEditor( Joint[] value )
 		{
-			__joints = value;
+			joints = value;
 		}
 
 		/// <summary>
@@ -439,7 +439,7 @@ namespace Engine.PhysicsSystem
 		[Browsable( false )]
 		public Motor[] Motors
 		{
-			get { return __motors; }
+			get { return motors; }
 		}
 		[EditorBrowsable( EditorBrowsableState.Never )]
 		[Editor( "Engine.PhysicsSystem.Editor.MotorsCollectionEditor, PhysicsSystem.Editor",
@@ -449,12 +449,12 @@ namespace Engine.PhysicsSystem
 		[TypeConverter( typeof( CollectionTypeConverter ) )]
 		public List<Motor> _MotorsAsListForEditor
 		{
-			get { return new List<Motor>( __motors ); }
+			get { return new List<Motor>( motors ); }
 		}
 		[EditorBrowsable( EditorBrowsableState.Never )]
 		public void _SetMotorsForEditor( Motor[] value )
 		{
-			__motors = value;
+			motors = value;
 		}
 
 		/// <summary>
@@ -464,7 +464,7 @@ namespace Engine.PhysicsSystem
 		/// <returns>Found body, or null if the body is not found.</returns>
 		public Body GetBody( string name )
 		{
-			foreach ( Body body in __bodies )
+			foreach ( Body body in bodies )
 			{
 				// Returns the first match. Names are unique only when parts come through the
 				// Create methods.
@@ -481,7 +481,7 @@ namespace Engine.PhysicsSystem
 		/// <returns>Found joint, or null if the joint is not found.</returns>
 		public Joint GetJoint( string name )
 		{
-			foreach ( Joint joint in __joints )
+			foreach ( Joint joint in joints )
 			{
 				if ( joint.Name == name )
 					return joint;
@@ -496,7 +496,7 @@ namespace Engine.PhysicsSystem
 		/// <returns>Found motor, or null if the motor is not found.</returns>
 		public Motor GetMotor( string name )
 		{
-			foreach ( Motor motor in __motors )
+			foreach ( Motor motor in motors )
 			{
 				if ( motor.Name == name )
 					return motor;
@@ -512,18 +512,18 @@ namespace Engine.PhysicsSystem
 		[EditorBrowsable( EditorBrowsableState.Never )]
 		public object _ChildrenInternalUserData
 		{
-			get { return __internalUserData; }
+			get { return internalUserData; }
 			set
 			{
-				__internalUserData = value;
+				internalUserData = value;
 
 				// Pushes the new value to every existing part. The Create methods give later parts
 				// the same value.
-				foreach ( Body body in __bodies )
+				foreach ( Body body in bodies )
 					body._InternalUserData = value;
-				foreach ( Joint joint in __joints )
+				foreach ( Joint joint in joints )
 					joint._InternalUserData = value;
-				foreach ( Motor motor in __motors )
+				foreach ( Motor motor in motors )
 					motor._InternalUserData = value;
 			}
 		}
@@ -535,26 +535,26 @@ namespace Engine.PhysicsSystem
 		public void GetGlobalBounds( out Bounds result )
 		{
 			// One body needs no merging. No bodies yields Bounds.Cleared instead of an exception.
-			if ( __bodies.Length == 1 )
+			if ( bodies.Length == 1 )
 			{
-				__bodies[ 0 ].GetGlobalBounds( out result );
+				bodies[ 0 ].GetGlobalBounds( out result );
 				return;
 			}
 
-			if ( __bodies.Length == 0 )
+			if ( bodies.Length == 0 )
 			{
 				result = Bounds.Cleared;
 				return;
 			}
 
 			Bounds resultBounds;
-			__bodies[ 0 ].GetGlobalBounds( out resultBounds );
+			bodies[ 0 ].GetGlobalBounds( out resultBounds );
 
 			// Starts from the first body's box and widens it by each of the others.
-			for ( int n = 1; n < __bodies.Length; n++ )
+			for ( int n = 1; n < bodies.Length; n++ )
 			{
 				Bounds bounds;
-				__bodies[ n ].GetGlobalBounds( out bounds );
+				bodies[ n ].GetGlobalBounds( out bounds );
 				resultBounds.Add( ref bounds );
 			}
 
@@ -566,23 +566,23 @@ namespace Engine.PhysicsSystem
 		/// </summary>
 		public Bounds GetGlobalBounds()
 		{
-			if ( __bodies.Length == 1 )
+			if ( bodies.Length == 1 )
 			{
 				Bounds bounds;
-				__bodies[ 0 ].GetGlobalBounds( out bounds );
+				bodies[ 0 ].GetGlobalBounds( out bounds );
 				return bounds;
 			}
 
-			if ( __bodies.Length == 0 )
+			if ( bodies.Length == 0 )
 				return Bounds.Cleared;
 
 			Bounds resultBounds;
-			__bodies[ 0 ].GetGlobalBounds( out resultBounds );
+			bodies[ 0 ].GetGlobalBounds( out resultBounds );
 
-			for ( int n = 1; n < __bodies.Length; n++ )
+			for ( int n = 1; n < bodies.Length; n++ )
 			{
 				Bounds bounds;
-				__bodies[ n ].GetGlobalBounds( out bounds );
+				bodies[ n ].GetGlobalBounds( out bounds );
 				resultBounds.Add( ref bounds );
 			}
 
@@ -609,8 +609,8 @@ namespace Engine.PhysicsSystem
 				// Bodies were appended in source order above, so a body's index in the source is
 				// also its index here. The same holds for joints below. Reordering any of these
 				// loops breaks that mapping.
-				Body body1 = __bodies[ Array.IndexOf<Body>( source.__bodies, joint.Body1 ) ];
-				Body body2 = __bodies[ Array.IndexOf<Body>( source.__bodies, joint.Body2 ) ];
+				Body body1 = bodies[ Array.IndexOf<Body>( source.bodies, joint.Body1 ) ];
+				Body body2 = bodies[ Array.IndexOf<Body>( source.bodies, joint.Body2 ) ];
 				Joint joint2 = PhysicsWorld.Instance.CreateJointByType( joint.JointType, body1, body2 );
 				AddJoint( joint2 );
 				joint2.CopyDataFrom( joint );
@@ -633,7 +633,7 @@ namespace Engine.PhysicsSystem
 						// on the copy.
 						int index = joint.GetAxisIndex( typedMotor.JointAxis );
 
-						Joint joint2 = __joints[ Array.IndexOf<Joint>( source.__joints, joint ) ];
+						Joint joint2 = joints[ Array.IndexOf<Joint>( source.joints, joint ) ];
 						Joint.RotationAxis axis = (Joint.RotationAxis)joint2.GetAxisByIndex( index );
 
 						motor2 = PhysicsWorld.Instance.CreateGearedMotor( joint2, axis );
@@ -647,7 +647,7 @@ namespace Engine.PhysicsSystem
 						Joint joint = typedMotor.Joint;
 						int index = joint.GetAxisIndex( typedMotor.JointAxis );
 
-						Joint joint2 = __joints[ Array.IndexOf<Joint>( source.__joints, joint ) ];
+						Joint joint2 = joints[ Array.IndexOf<Joint>( source.joints, joint ) ];
 						Joint.RotationAxis axis = (Joint.RotationAxis)joint2.GetAxisByIndex( index );
 
 						motor2 = PhysicsWorld.Instance.CreateServoMotor( joint2, axis );
@@ -658,8 +658,8 @@ namespace Engine.PhysicsSystem
 					{
 						AttractorMotor typedMotor = (AttractorMotor)motor;
 
-						Body body1 = __bodies[ Array.IndexOf<Body>( source.__bodies, typedMotor.Body1 ) ];
-						Body body2 = __bodies[ Array.IndexOf<Body>( source.__bodies, typedMotor.Body2 ) ];
+						Body body1 = bodies[ Array.IndexOf<Body>( source.bodies, typedMotor.Body1 ) ];
+						Body body2 = bodies[ Array.IndexOf<Body>( source.bodies, typedMotor.Body2 ) ];
 						motor2 = PhysicsWorld.Instance.CreateAttractorMotor( body1, body2 );
 					}
 					break;
@@ -1053,14 +1053,14 @@ namespace Engine.PhysicsSystem
 		{
 			if ( modelDeclaration == null )
 				Log.Fatal( "PhysicsModel: ResetTransformFromModelDeclaration: modelDeclaration == null." );
-			if ( modelDeclaration.Bodies.Length != __bodies.Length )
+			if ( modelDeclaration.Bodies.Length != bodies.Length )
 				Log.Fatal( "PhysicsModel: ResetTransformFromModelDeclaration: modelDeclaration.Bodies.Length != bodies.Length." );
-			if ( modelDeclaration.Joints.Length != __joints.Length )
+			if ( modelDeclaration.Joints.Length != joints.Length )
 				Log.Fatal( "PhysicsModel: ResetTransformFromModelDeclaration: modelDeclaration.Joints.Length != joints.Length." );
 
-			for ( int n = 0; n < __bodies.Length; n++ )
+			for ( int n = 0; n < bodies.Length; n++ )
 			{
-				Body body = __bodies[ n ];
+				Body body = bodies[ n ];
 				Body declarationBody = modelDeclaration.Bodies[ n ];
 
 				Vec3 position2 = declarationBody.Position;
@@ -1081,9 +1081,9 @@ namespace Engine.PhysicsSystem
 				body.SetTransform( ref position3, ref rotation3 );
 			}
 
-			for ( int n = 0; n < __joints.Length; n++ )
+			for ( int n = 0; n < joints.Length; n++ )
 			{
-				Joint joint = __joints[ n ];
+				Joint joint = joints[ n ];
 				Joint declarationJoint = modelDeclaration.Joints[ n ];
 
 				switch ( joint.JointType )
