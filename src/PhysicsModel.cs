@@ -634,7 +634,7 @@ namespace Engine.PhysicsSystem
 						int index = joint.GetAxisIndex( typedMotor.JointAxis );
 
 						Joint joint2 = joints[ Array.IndexOf<Joint>( source.joints, joint ) ];
-						Joint.RotationAxis axis = (Joint.RotationAxis)joint2.GetAxisByIndex( index );
+						Joint.RotationAxis axis = joint2.GetAxisByIndex( index );
 
 						motor2 = PhysicsWorld.Instance.CreateGearedMotor( joint2, axis );
 					}
@@ -648,7 +648,7 @@ namespace Engine.PhysicsSystem
 						int index = joint.GetAxisIndex( typedMotor.JointAxis );
 
 						Joint joint2 = joints[ Array.IndexOf<Joint>( source.joints, joint ) ];
-						Joint.RotationAxis axis = (Joint.RotationAxis)joint2.GetAxisByIndex( index );
+						Joint.RotationAxis axis = joint2.GetAxisByIndex( index );
 
 						motor2 = PhysicsWorld.Instance.CreateServoMotor( joint2, axis );
 					}
@@ -765,7 +765,7 @@ namespace Engine.PhysicsSystem
 								return false;
 							}
 
-							Joint.RotationAxis jointAxis = (Joint.RotationAxis)joint.GetAxisByIndex( jointAxisIndex );
+							Joint.RotationAxis jointAxis = joint.GetAxisByIndex( jointAxisIndex );
 
 							motor = PhysicsWorld.Instance.CreateGearedMotor( joint, jointAxis );
 						}
@@ -783,7 +783,7 @@ namespace Engine.PhysicsSystem
 								return false;
 							}
 
-							Joint.RotationAxis jointAxis = (Joint.RotationAxis)joint.GetAxisByIndex( jointAxisIndex );
+							Joint.RotationAxis jointAxis = joint.GetAxisByIndex( jointAxisIndex );
 
 							motor = PhysicsWorld.Instance.CreateServoMotor( joint, jointAxis );
 						}
@@ -1142,7 +1142,7 @@ namespace Engine.PhysicsSystem
 					break;
 
 				default:
-					System.Diagnostics.Trace.Assert( false );
+					Trace.Assert( false );
 					break;
 				}
 			}
