@@ -547,18 +547,15 @@ namespace Engine.PhysicsSystem
 				return;
 			}
 
-			Bounds resultBounds;
-			bodies[ 0 ].GetGlobalBounds( out resultBounds );
+			bodies[ 0 ].GetGlobalBounds( out result );
 
 			// Starts from the first body's box and widens it by each of the others.
 			for ( int n = 1; n < bodies.Length; n++ )
 			{
 				Bounds bounds;
 				bodies[ n ].GetGlobalBounds( out bounds );
-				resultBounds.Add( ref bounds );
+				result.Add( ref bounds );
 			}
-
-			result = resultBounds;
 		}
 
 		/// <summary>
